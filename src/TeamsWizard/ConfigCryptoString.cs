@@ -1,8 +1,7 @@
 using System;
 using Microsoft.Win32;
 using System.Windows;
-using Microsoft.Office.Uc;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 
 namespace TeamsWizard
 {

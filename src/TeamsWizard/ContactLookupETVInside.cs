@@ -19,7 +19,7 @@ namespace TeamsWizard
         Token AccessToken;
         string UserId = String.Empty;
         string Password = String.Empty;
-        string ApiURL = "https://api.multisource.ch";
+        string ApiURL = new Configuration().ContactLookupETVInsideURL.Value;
         public ContactLookupETVInside() : base()
         {
         }

@@ -163,7 +163,7 @@ namespace TeamsWizard
                         // parse json to find additional fields
                         JsonNode jsonTree = JsonNode.Parse(response.Content.ReadAsStringAsync().Result);
                         address.MobileNumber = GetJsonNode("$.mobilePhone", jsonTree).ToString();
-                        address.MobileNumber = GetJsonNode("$.phone", jsonTree).ToString();
+                        address.TelephoneNumber = GetJsonNode("$.phone", jsonTree).ToString();
                         break;
                     }
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
@@ -92,6 +93,10 @@ namespace TeamsWizard
 
                     // Create Buttons
                     this.InitializeComponent();
+                    // Watch Teams for incoming calls
+                    connectThread = new Thread(ConnectTeams);
+                    connectThread.IsBackground = true;
+                    connectThread.Start();
 
                     // Clears any checkable menu items on start; the items in the XAML are not
                     // checkable, so this only matters if checkable items are added later.
@@ -172,9 +177,8 @@ namespace TeamsWizard
         }
 
         /// <summary>
-        /// Unsubscribes itself after running once. connectThread is never assigned in this class,
-        /// so the Abort call throws NullReferenceException, which is a SystemException and is
-        /// caught and logged; DeactivateConfig has already run by then.
+        /// Unsubscribes itself after running once; aborting connectThread ends the watch on Teams
+        /// and the UI Automation subscription with it.
         /// </summary>
         private void Application_Exit(object sender, ExitEventArgs e)
         {
@@ -425,7 +429,7 @@ namespace TeamsWizard
                     Regex r = new Regex(strMatchNumber);
                     if (r.IsMatch(strNumber))
                     {
-                        // A datasource number outside these four cases leaves curCLT null, or
+                        // A datasource number outside these seven cases leaves curCLT null, or
                         // still set from an earlier match, so Search is called on null or on the
                         // wrong source.
                         switch (dsType)
@@ -441,6 +445,26 @@ namespace TeamsWizard
                                 break;
                             case ContactLookup.DatasourceType.TwixTel:
                                 curCLT = new ContactLookupTwixtel(config.ContactLookupTwixTelPath.Value);
+                                break;
+                            case ContactLookup.DatasourceType.ETVInside:
+                                curCLT = new ContactLookupETVInside(config.ContactLookupETVInsideUser.Value, config.ContactLookupETVInsidePassword.Value);
+                                break;
+                            case ContactLookup.DatasourceType.REST:
+                                if (!string.IsNullOrEmpty(config.ContactLookupRESTBearerToken.Value))
+                                {
+                                    curCLT = new ContactLookupREST(config.ContactLookupRESTURL.Value, config.ContactLookupRESTBearerToken.Value);
+                                }
+                                else if (!string.IsNullOrEmpty(config.ContactLookupRESTUser.Value))
+                                {
+                                    curCLT = new ContactLookupREST(config.ContactLookupRESTURL.Value, config.ContactLookupRESTUser.Value, config.ContactLookupRESTPassword.Value);
+                                }
+                                else
+                                {
+                                    curCLT = new ContactLookupREST(config.ContactLookupRESTURL.Value);
+                                }
+                                break;
+                            case ContactLookup.DatasourceType.ExternalApp:
+                                curCLT = new ContactLookupExternalApp(config.ContactLookupExternalAppPath.Value, config.ContactLookupExternalAppArguments.Value, config.ContactLookupExternalAppTimeout.Value, config.DebugLogging.Value);
                                 break;
                         }
                         string strReplacedNumber = r.Replace(strNumber, strReplaceNumber);
@@ -461,6 +485,73 @@ namespace TeamsWizard
             }
             return curAddress;
         }
+        /// <summary>
+        /// Runs on connectThread: finds the Teams client (new Teams "ms-teams" is version 2, classic
+        /// "Teams" with a main window version 1), listens to it for incoming calls until the
+        /// process ends, then looks again every few seconds.
+        /// </summary>
+        private void ConnectTeams()
+        {
+            while (true)
+            {
+                try
+                {
+                    int debugLevel = config.DebugLogging.Value ? 1 : 0;
+                    Automation automation = null;
+                    Process teams = Process.GetProcessesByName("ms-teams").FirstOrDefault();
+                    if (teams != null)
+                    {
+                        automation = new Automation(teams.Id, "Microsoft Teams", 2, debugLevel);
+                    }
+                    else
+                    {
+                        teams = Process.GetProcessesByName("Teams").FirstOrDefault(p => p.MainWindowHandle != IntPtr.Zero);
+                        if (teams != null)
+                        {
+                            automation = new Automation(teams.Id, teams.MainWindowHandle, 1, debugLevel);
+                        }
+                    }
+                    if (automation != null)
+                    {
+                        Logger.Log("Teams connected: process " + teams.Id);
+                        automation.OnIncomingCall += new EventHandler<IncomingCallEventArgs>(Automation_OnIncomingCall);
+                        teams.WaitForExit();
+                        automation.Dispose();
+                        Logger.Log("Teams ended: process " + teams.Id);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger.Log(ex);
+                }
+                Thread.Sleep(5000);
+            }
+        }
+
+        /// <summary>
+        /// Raised on a UI Automation thread: looks the caller up there and shows who calls on the
+        /// UI thread.
+        /// </summary>
+        private void Automation_OnIncomingCall(object sender, IncomingCallEventArgs e)
+        {
+            try
+            {
+                Address address = GetAddress(e.phoneNumber);
+                string title = address.Type == Address.AddressType.Organization ? address.Organisation : (address.Firstname + " " + address.Name).Trim();
+                if (!address.IsFound || string.IsNullOrEmpty(title))
+                {
+                    title = e.phoneNumber;
+                }
+                string[] lines = { e.phoneNumber, address.AddressLine1, (address.ZIP + " " + address.City).Trim(), address.DataSource };
+                string text = string.Join(Environment.NewLine, lines.Where(line => !string.IsNullOrEmpty(line)));
+                dispatcher.BeginInvoke((Action)(() => showBalloon(title, text, SystemIcons.Information)));
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(ex);
+            }
+        }
+
         private void showBalloon(string title, string content, System.Drawing.Icon icon)
         {
             try
@@ -478,7 +569,7 @@ namespace TeamsWizard
                 }
                 else {
                     TeamsWizardNotifyIcon.Icon = icon;
-                    TeamsWizardNotifyIcon.ShowBalloonTip(title, content, icon, false);
+                    TeamsWizardNotifyIcon.ShowNotification(title, content, customIconHandle: icon.Handle, largeIcon: false);
                 }
             }
             catch (Exception ex)

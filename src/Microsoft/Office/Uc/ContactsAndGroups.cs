@@ -1,4 +1,4 @@
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using Microsoft.Office.Uc;
 using System;
 using System.Runtime.CompilerServices;
