@@ -74,8 +74,7 @@ namespace TeamsWizard
 
         private static string Property(SearchResult result, string name)
         {
-            ResultPropertyValueCollection values = result.Properties[name];
-            return values.Count > 0 ? values[0].ToString() : null;
+            return result.Properties.Contains(name) ? result.Properties[name][0].ToString() : null;
         }
     }
 }
