@@ -537,7 +537,7 @@ namespace TeamsWizard
             try
             {
                 Address address = GetAddress(e.phoneNumber);
-                string title = address.Type == Address.AddressType.Organization ? address.Organisation : (address.Firstname + " " + address.Name).Trim();
+                string title = address.Type == Address.AddressType.Organization || string.IsNullOrWhiteSpace(address.Firstname + address.Name) ? address.Organisation : (address.Firstname + " " + address.Name).Trim();
                 if (!address.IsFound || string.IsNullOrEmpty(title))
                 {
                     title = e.phoneNumber;

@@ -1,4 +1,4 @@
-using H.NotifyIcon;
+using Hardcodet.Wpf.TaskbarNotification;
 using Microsoft.Office.Uc;
 using System;
 using System.Runtime.CompilerServices;
