@@ -6,6 +6,7 @@ lookups send to tel.search.ch (GET /tel/?was=&key=), klicktel (GET /klicktel/?ke
 ETVInside (POST /api/auth/AccessToken?username=&password=, then POST /api/etv/lookuplight with
 the bearer token) and a generic REST directory (GET /rest/<number>, Basic or Bearer auth).
 A number, normalised to +41..., matches every entry whose phone or mobile begins with it.
+The REST directory answers null for a missing title and leaves out a missing mobile number.
 Wrong keys or credentials are refused; "not found" is answered in each service's own way.
 
   python3 stubs/directory_server.py --port 8080 --key KEY --user USER --password PW --token TOKEN
@@ -76,9 +77,10 @@ def rest(e):
     org = e["type"] == "Organisation"
     return {"displayName": e["name"] if org else e["firstname"] + " " + e["name"],
             "firstName": "" if org else e["firstname"], "lastName": "" if org else e["name"],
-            "title": e.get("title", ""), "companyName": e["name"] if org else "",
-            "mobilePhone": e.get("mobile", ""), "phone": e["phone"], "street": e["street"] + " " + e["streetno"],
-            "zip": e["zip"], "city": e["city"], "country": e["country"], "email": e.get("email", "")}
+            "title": e.get("title"), "companyName": e["name"] if org else "",
+            **({"mobilePhone": e["mobile"]} if "mobile" in e else {}), "phone": e["phone"],
+            "street": e["street"] + " " + e["streetno"], "zip": e["zip"], "city": e["city"], "country": e["country"],
+            "email": e.get("email", "")}
 
 
 class Handler(BaseHTTPRequestHandler):

@@ -54,8 +54,8 @@ namespace TeamsWizard
 
         /// <summary>
         /// Client version 2 and above listens for notification events on the root's children; older
-        /// clients listen for window-opened events across the whole desktop tree. Returns false and
-        /// stays silent if subscription throws.
+        /// clients listen for window-opened events across the whole desktop tree. Logs the exception
+        /// and returns false if subscription throws.
         /// </summary>
         private bool subscribeEvent()
         {
@@ -66,7 +66,7 @@ namespace TeamsWizard
                 CUIAutomationEventHandler handler = new CUIAutomationEventHandler();
                 handler.OnUIAutomationEventHandler += (new EventHandler<UIAutomationEventArgs>(OnUIAutomationEvent));
                 int UIA_Window_WindowOpenedEventId = 20016; // https://learn.microsoft.com/en-us/windows/win32/winauto/uiauto-automation-event-ids
-                int UIA_NotificationEventId = 20002; // https://learn.microsoft.com/de-de/windows/win32/winauto/uiauto-automation-event-ids
+                int UIA_NotificationEventId = 20035; // https://learn.microsoft.com/de-de/windows/win32/winauto/uiauto-automation-event-ids
                 // The event chosen here must agree with the checks in OnUIAutomationEvent: version
                 // 1 also tests the event id, version 2 only the element name.
                 if (this.clientVersion >= 2)
@@ -80,8 +80,9 @@ namespace TeamsWizard
                 Logger.Log("Events subscribed.");
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.Log(ex);
                 return false;
             }
         }

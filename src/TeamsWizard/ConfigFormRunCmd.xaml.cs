@@ -37,16 +37,16 @@ namespace TeamsWizard
         #region Helper 
         /// <summary>
         /// Parses stored rules of the form "matchValue":"matchExp":"cmdLine":"cmdArg":type[:event];
-        /// a malformed rule aborts loading and returns the rules parsed so far.
+        /// a malformed rule is logged and skipped, and the rules after it are still loaded.
         /// </summary>
         private List<RunCmdItemDataGrid> LoadRunCmdItems()
         {
             List<RunCmdItemDataGrid> dgItems = new List<RunCmdItemDataGrid>();
 
-            try
+            int i = 0;
+            foreach (string s in config.RunCmdItems.Value)
             {
-                int i = 0;
-                foreach (string s in config.RunCmdItems.Value)
+                try
                 {
                     // Rows get orders 10, 20, 30 so the user can insert a row between two by
                     // typing an intermediate number.
@@ -56,15 +56,15 @@ namespace TeamsWizard
                     string[] ss = Regex.Split(s, ":(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
                     for (int x = 0; x <= ss.Length - 1; x++)
                     {
-                        // An empty field makes Substring throw and stops loading the remaining
-                        // rules.
+                        // An empty field makes Substring throw and skips this rule.
                         if (ss[x].Substring(0, 1) == "\"")
                         {
                             ss[x] = ss[x].Substring(1, ss[x].Length - 2);
                         }
                     } 
-                    // Undoes the doubled quotes written by SaveRunCmdItems; only command and
-                    // arguments are escaped this way.
+                    // Undoes the doubled quotes written by SaveRunCmdItems; match expression,
+                    // command and arguments are escaped this way.
+                    ss[1] = ss[1].Replace("\"\"", "\"");
                     ss[2] = ss[2].Replace("\"\"", "\"");
                     ss[3] = ss[3].Replace("\"\"", "\"");
                     string MatchValue = ss[0];
@@ -89,10 +89,10 @@ namespace TeamsWizard
                         CmdEvent = CmdEvent
                     });
                 }
-            }
-            catch (Exception ex)
-            {
-                Logger.Log("Config RunCmd: " + ex.ToString());
+                catch (Exception ex)
+                {
+                    Logger.Log("Config RunCmd: " + ex.ToString());
+                }
             }
             return dgItems;
         }
@@ -109,12 +109,10 @@ namespace TeamsWizard
                 foreach (RunCmdItemDataGrid rci in RunCmdItems.OrderBy(o => o.Order).ToList())
                 {
                     rci.MatchValue = (rci.MatchValue == null) ? "contact" : rci.MatchValue;
-                    // The match expression is not quote-escaped, so a quote inside it changes how
-                    // the rule splits on load.
                     rci.MatchExp = (rci.MatchExp == null) ? "" : rci.MatchExp;
                     rci.CmdLine = (rci.CmdLine == null) ? "" : rci.CmdLine;
                     rci.CmdArg = (rci.CmdArg == null) ? "" : rci.CmdArg;
-                    ret[i] = "\"" + rci.MatchValue + "\":\"" + rci.MatchExp + "\":\"" + rci.CmdLine.Replace("\"", "\"\"") + "\":\"" + rci.CmdArg.Replace("\"", "\"\"") + "\":" + ((int)rci.CmdType).ToString() + ":" + ((int)rci.CmdEvent).ToString();
+                    ret[i] = "\"" + rci.MatchValue + "\":\"" + rci.MatchExp.Replace("\"", "\"\"") + "\":\"" + rci.CmdLine.Replace("\"", "\"\"") + "\":\"" + rci.CmdArg.Replace("\"", "\"\"") + "\":" + ((int)rci.CmdType).ToString() + ":" + ((int)rci.CmdEvent).ToString();
                     i++;
                 }
             }

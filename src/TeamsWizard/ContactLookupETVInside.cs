@@ -59,7 +59,7 @@ namespace TeamsWizard
                     }
                 }
             }
-            catch (SystemException s)
+            catch (Exception s)
             {
                 Logger.Log("Exception: " + s.ToString());
             }

@@ -74,6 +74,13 @@ namespace TeamsWizard
                     try
                     {
                         process.Start();
+                        // Redirected input gets its end at once, and redirected errors are read
+                        // away, so the program never waits on either pipe.
+                        if (!this.pAppDebug)
+                        {
+                            process.StandardInput.Close();
+                            process.BeginErrorReadLine();
+                        }
 
                         if (!process.WaitForExit(this.pAppTimeout))
                         {
@@ -89,9 +96,10 @@ namespace TeamsWizard
                     {
                         Logger.Log("ContactLookupExternalApp: Failed to start external app: " + e.ToString());
                     }
+                    process.Dispose();
 
                     // Read after the wait even on timeout or start failure; a zero-length file
-                    // leads to the next, shorter number.
+                    // or a JSON null leads to the next, shorter number.
                     if (new FileInfo(outputFilename).Length > 0)
                     {
                         jsonResult = File.ReadAllText(outputFilename);
@@ -101,9 +109,13 @@ namespace TeamsWizard
                     {
                         Logger.Log("ContactLookupExternalApp: Search result: " + jsonResult);
                         JsonSerializerOptions options = new JsonSerializerOptions {};
-                        address = JsonSerializer.Deserialize<TeamsWizard.Address>(jsonResult, options);
-                        address.IsFound = true;
-                        break;
+                        Address found = JsonSerializer.Deserialize<TeamsWizard.Address>(jsonResult, options);
+                        if (found != null)
+                        {
+                            address = found;
+                            address.IsFound = true;
+                            break;
+                        }
                     }
 
                 }

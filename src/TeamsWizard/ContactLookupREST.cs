@@ -140,9 +140,13 @@ namespace TeamsWizard
                     var baseUrl = new Uri(requestUrl).PathAndQuery;
 
                     Contact contact = new Contact();
-                    // GetREST returns null if the request throws, making the next line throw; the
-                    // catch then ends the whole search.
+                    // GetREST returns null if the request throws; this number is then skipped and
+                    // the next, shorter one is tried.
                     HttpResponseMessage response = GetREST(baseUrl, ref contact);
+                    if (response == null)
+                    {
+                        continue;
+                    }
 
                     Logger.Log(response.Content.ToString());
                     if (response.IsSuccessStatusCode)
@@ -162,8 +166,8 @@ namespace TeamsWizard
 
                         // parse json to find additional fields
                         JsonNode jsonTree = JsonNode.Parse(response.Content.ReadAsStringAsync().Result);
-                        address.MobileNumber = GetJsonNode("$.mobilePhone", jsonTree).ToString();
-                        address.TelephoneNumber = GetJsonNode("$.phone", jsonTree).ToString();
+                        address.MobileNumber = GetJsonNode("$.mobilePhone", jsonTree)?.ToString();
+                        address.TelephoneNumber = GetJsonNode("$.phone", jsonTree)?.ToString();
                         break;
                     }
                 }
@@ -392,7 +396,7 @@ namespace TeamsWizard
                 JsonArray jNodes = (JsonArray)jsonNode;
                 foreach (JsonNode item in jNodes)
                 {
-                    if (item.GetPath() == path)
+                    if (item?.GetPath() == path)
                     {
                         result = item;
                         Console.WriteLine(string.Format("Found {0}: {1}", path, result));
@@ -414,7 +418,7 @@ namespace TeamsWizard
                 var enumerator = jNodes.GetEnumerator();
                 while (enumerator.MoveNext())
                 {
-                    if (enumerator.Current.Value.GetPath() == path)
+                    if (enumerator.Current.Value?.GetPath() == path)
                     {
                         result = enumerator.Current.Value;
                         Console.WriteLine(string.Format("Found {0}: {1}", path, result));

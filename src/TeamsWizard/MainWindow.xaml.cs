@@ -429,9 +429,8 @@ namespace TeamsWizard
                     Regex r = new Regex(strMatchNumber);
                     if (r.IsMatch(strNumber))
                     {
-                        // A datasource number outside these seven cases leaves curCLT null, or
-                        // still set from an earlier match, so Search is called on null or on the
-                        // wrong source.
+                        // A pattern whose datasource number is outside these seven cases is
+                        // skipped.
                         switch (dsType)
                         {
                             case ContactLookup.DatasourceType.TelSearchCH:
@@ -466,6 +465,8 @@ namespace TeamsWizard
                             case ContactLookup.DatasourceType.ExternalApp:
                                 curCLT = new ContactLookupExternalApp(config.ContactLookupExternalAppPath.Value, config.ContactLookupExternalAppArguments.Value, config.ContactLookupExternalAppTimeout.Value, config.DebugLogging.Value);
                                 break;
+                            default:
+                                continue;
                         }
                         string strReplacedNumber = r.Replace(strNumber, strReplaceNumber);
                         curAddress = curCLT.Search(strReplacedNumber, intCutDigits);
@@ -589,9 +590,8 @@ namespace TeamsWizard
             try
             {
                 string strSuffix = config.HotKeyDialCountryCode;
-                // Keeps only digits, '+', '(' and ')'. The '^' inside the class is a literal, so a
-                // caret is kept as well.
-                output = Regex.Replace(output, @"[^\d^\+^\(^\)]", "");
+                // Keeps only digits, '+', '(' and ')'.
+                output = Regex.Replace(output, @"[^\d\+\(\)]", "");
                 // A leading bracketed part is unwrapped without removing zeros: "(044)1234"
                 // becomes "0441234", which then goes through the 0 prefix rule.
                 output = Regex.Replace(output, @"^\((\d*)\)(\d*)", "$1$2");

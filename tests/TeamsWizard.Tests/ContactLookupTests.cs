@@ -89,6 +89,21 @@ namespace TeamsWizard.Tests
         }
 
         [Fact]
+        public void ETVInside_UnreachableService_FindsNothing()
+        {
+            string url = config.ContactLookupETVInsideURL.Value;
+            config.ContactLookupETVInsideURL.Value = "http://127.0.0.1:1";
+            try
+            {
+                Assert.False(Create(ContactLookup.DatasourceType.ETVInside).Search(BeispielAG, 0).IsFound);
+            }
+            finally
+            {
+                config.ContactLookupETVInsideURL.Value = url;
+            }
+        }
+
+        [Fact]
         public void REST_KeepsPhoneAndMobileApart()
         {
             Address address = Create(ContactLookup.DatasourceType.REST).Search(Anna, 0);
@@ -97,6 +112,9 @@ namespace TeamsWizard.Tests
             Assert.Equal("Anna Muster", address.Firstname + " " + address.Name);
             Assert.Equal(Anna, address.TelephoneNumber);
             Assert.Equal("+41791234567", address.MobileNumber);
+
+            // Beispiel AG has no title (null) and no mobile number (left out).
+            Assert.Equal(BeispielAG, Create(ContactLookup.DatasourceType.REST).Search(BeispielAG, 0).TelephoneNumber);
         }
 
         [Fact]
