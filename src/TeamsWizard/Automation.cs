@@ -6,7 +6,7 @@ namespace TeamsWizard
     internal class Automation
     {
         /// <summary>
-        /// Created in subscribeEvent; unsubsribeEvent and GetPhoneNumberFromNotifyWindow both go
+        /// Created in subscribeEvent; unsubscribeEvent and GetPhoneNumberFromNotifyWindow both go
         /// through this instance, so it must not be replaced while handlers are registered.
         /// </summary>
         Interop.UIAutomationClient.IUIAutomation automation;
@@ -49,7 +49,7 @@ namespace TeamsWizard
 
         public void Dispose()
         {
-            this.unsubsribeEvent();
+            this.unsubscribeEvent();
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace TeamsWizard
             }
         }
 
-        private bool unsubsribeEvent()
+        private bool unsubscribeEvent()
         {
             try
             {
@@ -159,7 +159,7 @@ namespace TeamsWizard
                     // Version 1 requires the window-opened event id and a window name containing
                     // the process description; version 3 and above would pass the first branch,
                     // not this one.
-                    if ((this.clientVersion == 1) && (args.eventId == 20016) && (curName.Contains(processDescription)))
+                    if ((this.clientVersion == 1) && (args.eventId == Interop.UIAutomationClient.UIA_EventIds.UIA_Window_WindowOpenedEventId) && (curName.Contains(processDescription)))
                     {
                         // wait for rendering
                         for(int i=0; i <= 3; i++)
