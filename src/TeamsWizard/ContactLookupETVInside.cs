@@ -59,9 +59,9 @@ namespace TeamsWizard
                     }
                 }
             }
-            catch (Exception s)
+            catch (Exception ex)
             {
-                Logger.Log("Exception: " + s.ToString());
+                Logger.Log("Exception: " + ex.ToString());
             }
             return token;
 
@@ -78,11 +78,11 @@ namespace TeamsWizard
             {
                 // The service expects national notation, e.g. +41441234567 becomes 0441234567
                 // before the request.
-                string t = ConvertE164ToTelephoneNumber(strTelNumber);
+                string nationalNumber = ConvertE164ToTelephoneNumber(strTelNumber);
                 ETVInsideAddress eTVInsideWebResponse = new ETVInsideAddress();
                 var dict = new Dictionary<string, string>()
                 {
-                    { "value", t }
+                    { "value", nationalNumber }
                 };
                 PostREST("/api/etv/lookuplight", dict, ref eTVInsideWebResponse);
                 // Only the first datum, record, entry and source are read; an empty inner array

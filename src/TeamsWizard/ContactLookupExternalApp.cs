@@ -35,7 +35,7 @@ namespace TeamsWizard
             Address address = new Address();
             try
             {
-                // search for full phone number first, then drop last digit and search again, until the cutLength is reached or a call is found.
+                // search for full phone number first, then drop last digit and search again, until cutDigits is reached or a call is found.
                 for (int i = 0; i <= this.cutDigits; i++)
                 {
                     // Drops i trailing characters before stripping, so a number with a short tail

@@ -137,12 +137,12 @@ namespace TeamsWizard
 
                     // Only path and query are sent; the host comes from the client's BaseAddress
                     // set in Connect.
-                    var baseUrl = new Uri(requestUrl).PathAndQuery;
+                    var requestPath = new Uri(requestUrl).PathAndQuery;
 
                     Contact contact = new Contact();
                     // GetREST returns null if the request throws; this number is then skipped and
                     // the next, shorter one is tried.
-                    HttpResponseMessage response = GetREST(baseUrl, ref contact);
+                    HttpResponseMessage response = GetREST(requestPath, ref contact);
                     if (response == null)
                     {
                         continue;
@@ -208,7 +208,7 @@ namespace TeamsWizard
                     default:
                         break;
                 }
-                result = true; ;
+                result = true;
 
             }
             catch (Exception e)
