@@ -26,7 +26,7 @@ namespace TeamsWizard
                 cmbRunCmdEvent.ItemsSource = LoadRunCmdItemEventEnum();
                 RunCmdItems.ItemsSource = LoadRunCmdItems();
                 // Settings enforced by group policy can be viewed but not saved.
-                cmdOk.IsEnabled = (config.RunCmdItems.Source == ConfigSource.GPO) ? false : true;
+                cmdOk.IsEnabled = config.RunCmdItems.Source != ConfigSource.GPO;
             }
             catch (Exception ex)
             {

@@ -246,7 +246,7 @@ namespace TeamsWizard
         {
             try
             {
-                AboutForm a = new AboutForm((Window)this);
+                AboutForm a = new AboutForm(this);
                 a.ShowDialog();
             }
             catch (Exception ex)
@@ -660,7 +660,7 @@ namespace TeamsWizard
         {
             try
             {
-                string command = e.Data.ToString();
+                string command = e.Data;
                 Logger.Log("URL Handler: " + command);
             }
             catch (Exception ex)
